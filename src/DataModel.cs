@@ -1,0 +1,5 @@
+public enum ViewStyle { Trend, Segments, Value, Nixie, Dial, CoreHistory, Photograph, ThemedMeter }
+/// <summary>
+/// Auto and Hidden are not brands; every other name, lowercased, must have an embedded logo.
+/// </summary>
+public enum LogoMode { Auto, Hidden, AMD, NVIDIA, GSkill, Samsung, ASUS, Intel, WesternDigital, Seagate, Corsair, KingstonTechnology, MSI }
