@@ -1,4 +1,4 @@
-public enum ViewStyle { Trend, Segments, Value, Nixie, Dial, CoreHistory, Photograph, ThemedMeter }
+public enum ViewStyle { Trend, Segments, Value, Nixie, Dial, CoreHistory, Photograph, ThemedMeter, Core, CoreBars }
 /// <summary>
 /// Auto and Hidden are not brands; every other name, lowercased, must have an embedded logo.
 /// </summary>

@@ -168,7 +168,7 @@ public class MainWindow : Form {
   /// Clamps a tile into the canvas. Width runs 80..canvas, height 54..481, and Y runs from 85 to a
   /// bottom of 636 (1512 canvas) or 606. With canvas 1200 and height 134, Y is at most 472.
   /// </summary>
-  static void Clean(Tile t,int canvas=1200){
+  internal static void Clean(Tile t,int canvas=1200){
     t.Width=Math.Max(80,Math.Min(canvas,t.Width));t.Height=Math.Max(54,Math.Min(481,t.Height));
     t.X=Math.Max(0,Math.Min(canvas-t.Width,t.X));t.Y=Math.Max(85,Math.Min((canvas==1512?636:606)-t.Height,t.Y));
     if(string.IsNullOrEmpty(t.Sensor))t.Sensor="cpu";if(t.Accent==null)t.Accent="#54E5DF";
