@@ -11,7 +11,7 @@ public class Display : Control {
   public Dictionary<string,string> Brands=new Dictionary<string,string>();public string Status="",Machine="",BoardMark="";public bool Editing;public Tile Selected;public Action Configure;
   protected Dictionary<Tile,DialMotion> motions=new Dictionary<Tile,DialMotion>();
   Timer anim=new Timer(){Interval=16};Stopwatch clock=new Stopwatch();PointF? drag;Rectangle start;bool resizing;
-  Color bg,face,ink,rim;string font,mono;Skin skin;
+  Color bg,face,ink,rim;string font,mono;Skin skin;static HashSet<string> installed=new HashSet<string>(FontFamily.Families.Select(f=>f.Name));
   public Display(){
     SetStyle(ControlStyles.AllPaintingInWmPaint|ControlStyles.OptimizedDoubleBuffer|ControlStyles.UserPaint|ControlStyles.ResizeRedraw,true);DoubleBuffered=true;
     anim.Tick+=(o,e)=>{double dt=clock.Elapsed.TotalSeconds;clock.Restart();bool moving=false;foreach(var m in motions.Values)moving|=m.Advance(dt);if(!moving)anim.Stop();Invalidate();};
@@ -31,9 +31,10 @@ public class Display : Control {
     foreach(var t in L.Tiles.Where(t=>t.Style==ViewStyle.Dial)){DialMotion m;double v=Fraction(t);if(!motions.TryGetValue(t,out m))m=new DialMotion(v);m.Target=v;next[t]=m;}
     motions=next;if(!anim.Enabled&&next.Values.Any(m=>m.Value!=m.Target||m.Velocity!=0)){clock.Restart();anim.Start();}
   }
+  Font Make(string family,float size){return new Font(installed.Contains(family)?family:(family==mono?FontFamily.GenericMonospace:FontFamily.GenericSansSerif).Name,size,GraphicsUnit.Pixel);}
   void Write(Graphics g,string s,string family,float size,Color c,RectangleF r,StringAlignment h,StringAlignment v){
     if(size<1||r.Width<1||r.Height<1)return;
-    using(var f=new Font(family,size,GraphicsUnit.Pixel))using(var b=new SolidBrush(c))using(var sf=new StringFormat(){Alignment=h,LineAlignment=v,Trimming=StringTrimming.EllipsisCharacter,FormatFlags=StringFormatFlags.NoWrap})g.DrawString(s??"",f,b,r,sf);
+    using(var f=Make(family,size))using(var b=new SolidBrush(c))using(var sf=new StringFormat(){Alignment=h,LineAlignment=v,Trimming=StringTrimming.EllipsisCharacter,FormatFlags=StringFormatFlags.NoWrap})g.DrawString(s??"",f,b,r,sf);
   }
   protected override void OnPaint(PaintEventArgs e){
     Graphics g=e.Graphics;skin=Skin.Find(L.SkinId);g.SmoothingMode=SmoothingMode.AntiAlias;g.TextRenderingHint=System.Drawing.Text.TextRenderingHint.AntiAlias;
@@ -43,7 +44,7 @@ public class Display : Control {
     using(var b=new SolidBrush(bg))g.FillRectangle(b,ClientRectangle);
     float ox,oy,s=Fit(out ox,out oy);g.TranslateTransform(ox,oy);g.ScaleTransform(s,s);
     int w=CanvasWidth;
-    using(var p=new Pen(Color.FromArgb(90,rim),2))g.DrawLine(p,14,80,w-14,80);
+    using(var b=new SolidBrush(face))g.FillRectangle(b,14,6,w-28,70);using(var p=new Pen(Color.FromArgb(90,rim),2))g.DrawLine(p,14,80,w-14,80);
     Write(g,L.Title,font,30,ink,new RectangleF(20,8,w*.55f,40),StringAlignment.Near,StringAlignment.Center);
     Write(g,Status,mono,13,Color.FromArgb(180,ink),new RectangleF(22,50,w*.55f,24),StringAlignment.Near,StringAlignment.Center);
     Write(g,Machine,font,14,Color.FromArgb(200,ink),new RectangleF(w*.45f,14,w*.55f-150,56),StringAlignment.Far,StringAlignment.Center);
@@ -56,7 +57,7 @@ public class Display : Control {
     using(var b=new SolidBrush(face))g.FillRectangle(b,r);
     using(var p=new Pen(Color.FromArgb(120,L.Steam&&skin==null?rim:acc),1.5f))g.DrawRectangle(p,r.X,r.Y,r.Width,r.Height);
     Image mark=t.Logo==LogoMode.Hidden?null:Marks.Get(MarkId(t));bool big=t.Style==ViewStyle.Value||t.Style==ViewStyle.Nixie;float head=Math.Min(20,Math.Max(10,r.Height/8)),right=r.Right-(mark==null?10:48),vw=0;
-    if(!big)using(var f=new Font(mono,head,GraphicsUnit.Pixel))vw=Math.Min(r.Width*.6f,g.MeasureString(val,f).Width+4);
+    if(!big)using(var f=Make(mono,head))vw=Math.Min(r.Width*.6f,g.MeasureString(val,f).Width+4);
     Write(g,cap,font,head,ink,new RectangleF(r.X+10,r.Y+6,right-r.X-10-vw,head*1.5f),StringAlignment.Near,StringAlignment.Center);
     if(!big)Write(g,val,mono,head,acc,new RectangleF(right-vw,r.Y+6,vw,head*1.5f),StringAlignment.Far,StringAlignment.Center);
     RectangleF c=new RectangleF(r.X+10,r.Y+head*1.5f+12,r.Width-20,r.Height-head*1.5f-20);
@@ -96,8 +97,8 @@ public class Display : Control {
   }
   void Nixie(Graphics g,RectangleF c,string v,string unit,Color acc){
     Color glow=Color.FromArgb(255,140,40);float uw=string.IsNullOrEmpty(unit)?0:Math.Min(c.Width*.25f,unit.Length*c.Height*.3f);
-    float tw=Math.Min((c.Width-uw)/Math.Max(1,v.Length),c.Height*.5f);float x=c.X+(c.Width-uw-tw*v.Length)/2;
-    foreach(char ch in v){var tube=new RectangleF(x+2,c.Y,tw-4,c.Height);
+    float tw=Math.Min((c.Width-uw)/Math.Max(1,v.Length),Math.Min(120,c.Height*.5f)),th=Math.Min(c.Height,tw*2.2f);float x=c.X+(c.Width-uw-tw*v.Length)/2;
+    foreach(char ch in v){var tube=new RectangleF(x+2,c.Y+(c.Height-th)/2,tw-4,th);
       using(var b=new SolidBrush(Color.FromArgb(200,20,12,8)))g.FillRectangle(b,tube);using(var b=new SolidBrush(Color.FromArgb(50,glow)))g.FillEllipse(b,tube);
       using(var p=new Pen(Color.FromArgb(150,acc)))g.DrawRectangle(p,tube.X,tube.Y,tube.Width,tube.Height);
       Write(g,ch.ToString(),mono,Math.Min(tube.Height*.8f,tube.Width*1.4f),glow,tube,StringAlignment.Center,StringAlignment.Center);x+=tw;}
