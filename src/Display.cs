@@ -25,10 +25,10 @@ public class Display : Control {
   static RectangleF Box(Tile t){return new RectangleF(t.X,t.Y,t.Width,t.Height);}
   static RectangleF Grip(Tile t){return new RectangleF(t.X+t.Width-16,t.Y+t.Height-16,16,16);}
   static Color Col(string html,Color fallback){try{return string.IsNullOrEmpty(html)?fallback:ColorTranslator.FromHtml(html);}catch{return fallback;}}
-  double Fraction(Tile t){Reading r;return Data.TryGetValue(t.Sensor??"",out r)&&r.Number.HasValue&&r.Max>0?Math.Max(0,Math.Min(1,r.Number.Value/r.Max)):0;}
+  static double Fraction(Reading r){return r!=null&&r.Number.HasValue&&r.Max>0?Math.Max(0,Math.Min(1,r.Number.Value/r.Max)):0;}
   public void UpdateTargets(){
     var next=new Dictionary<Tile,DialMotion>();
-    foreach(var t in L.Tiles.Where(t=>t.Style==ViewStyle.Dial)){DialMotion m;double v=Fraction(t);if(!motions.TryGetValue(t,out m))m=new DialMotion(v);m.Target=v;next[t]=m;}
+    foreach(var t in L.Tiles.Where(t=>t.Style==ViewStyle.Dial)){DialMotion m;Reading r;Data.TryGetValue(t.Sensor??"",out r);double v=Fraction(r);if(!motions.TryGetValue(t,out m))m=new DialMotion(v);m.Target=v;next[t]=m;}
     motions=next;if(!anim.Enabled&&next.Values.Any(m=>m.Value!=m.Target||m.Velocity!=0)){clock.Restart();anim.Start();}
   }
   Font Make(string family,float size){return new Font(installed.Contains(family)?family:(family==mono?FontFamily.GenericMonospace:FontFamily.GenericSansSerif).Name,size,GraphicsUnit.Pixel);}
@@ -63,19 +63,19 @@ public class Display : Control {
     RectangleF c=new RectangleF(r.X+10,r.Y+head*1.5f+12,r.Width-20,r.Height-head*1.5f-20);
     if(c.Width>4&&c.Height>4)switch(t.Style){
       case ViewStyle.Trend:case ViewStyle.Core:Series(g,c,Line(t.Sensor),t.ChartCeiling>0?t.ChartCeiling:rd!=null&&rd.Max>0?rd.Max:0,acc,t.Style==ViewStyle.Core);break;
-      case ViewStyle.Segments:{int n=Math.Max(8,(int)(c.Width/22)),lit=(int)Math.Round(n*Fraction(t));float sw=c.Width/n;
+      case ViewStyle.Segments:{int n=Math.Max(8,(int)(c.Width/22)),lit=(int)Math.Round(n*Fraction(rd));float sw=c.Width/n;
         for(int i=0;i<n;i++)using(var b=new SolidBrush(i<lit?acc:Color.FromArgb(40,acc)))g.FillRectangle(b,c.X+i*sw+1,c.Y+c.Height*.2f,sw-3,c.Height*.6f);break;}
       case ViewStyle.Value:Write(g,val,mono,Math.Min(c.Height*.7f,c.Width/Math.Max(3,val.Length)*1.6f),acc,c,StringAlignment.Center,StringAlignment.Center);break;
       case ViewStyle.Nixie:Nixie(g,c,rd==null?"--":rd.Value,rd==null?"":rd.Unit,acc);break;
-      case ViewStyle.Dial:{DialMotion m;Dial(g,c,motions.TryGetValue(t,out m)?m.Value:Fraction(t),rd==null?0:rd.Max,acc,val);break;}
+      case ViewStyle.Dial:{DialMotion m;Dial(g,c,motions.TryGetValue(t,out m)?m.Value:Fraction(rd),rd==null?0:rd.Max,acc,val);break;}
       case ViewStyle.CoreHistory:{var keys=Cores();float sh=c.Height/Math.Max(1,keys.Length);
         for(int i=0;i<keys.Length;i++){var s=new RectangleF(c.X,c.Y+i*sh,c.Width,sh-2);using(var b=new SolidBrush(Color.FromArgb(30,acc)))g.FillRectangle(b,s);Series(g,s,Line(keys[i]),Data[keys[i]].Max>0?Data[keys[i]].Max:100,acc,true);}break;}
       case ViewStyle.CoreBars:{var bars=t.Sensor=="cpu"&&Cores().Length>0?Cores().Select(k=>Data[k]).ToArray():new[]{rd};float bw=c.Width/bars.Length;
-        for(int i=0;i<bars.Length;i++){var x=bars[i];float f=x==null||!x.Number.HasValue||x.Max<=0?0:(float)Math.Max(0,Math.Min(1,x.Number.Value/x.Max));
+        for(int i=0;i<bars.Length;i++){var x=bars[i];float f=(float)Fraction(x);
           using(var b=new SolidBrush(Color.FromArgb(40,acc)))g.FillRectangle(b,c.X+i*bw+1,c.Y,Math.Max(1,bw-3),c.Height);using(var b=new SolidBrush(acc))g.FillRectangle(b,c.X+i*bw+1,c.Bottom-c.Height*f,Math.Max(1,bw-3),c.Height*f);}break;}
       case ViewStyle.Photograph:Marks.Draw(g,Marks.Get(MarkId(t)),c.X+c.Width/2,c.Y+c.Height/2,c.Width,c.Height);break;
       case ViewStyle.ThemedMeter:{float d=Math.Min(c.Width,c.Height*1.6f)*.9f;var a=new RectangleF(c.X+(c.Width-d)/2,c.Y+8,d,d);
-        using(var p=new Pen(skin==null?Color.FromArgb(50,acc):skin.Second,d/12))g.DrawArc(p,a,180,180);using(var p=new Pen(skin==null?acc:skin.Accent,d/12))g.DrawArc(p,a,180,Math.Max(1,180*(float)Fraction(t)));
+        using(var p=new Pen(skin==null?Color.FromArgb(50,acc):skin.Second,d/12))g.DrawArc(p,a,180,180);using(var p=new Pen(skin==null?acc:skin.Accent,d/12))g.DrawArc(p,a,180,Math.Max(1,180*(float)Fraction(rd)));
         Write(g,skin==null?"":skin.Method,font,Math.Min(14,c.Height/6),ink,new RectangleF(c.X,c.Bottom-c.Height/5,c.Width,c.Height/5),StringAlignment.Center,StringAlignment.Center);break;}
     }
     Marks.Draw(g,mark,r.Right-28,r.Y+6+head*.75f,36,head*1.4f);
