@@ -70,7 +70,7 @@ public class Display : Control {
       case ViewStyle.Dial:{DialMotion m;Dial(g,c,motions.TryGetValue(t,out m)?m.Value:Fraction(rd),rd==null?0:rd.Max,acc,val);break;}
       case ViewStyle.CoreHistory:{var keys=Cores();float sh=c.Height/Math.Max(1,keys.Length);
         for(int i=0;i<keys.Length;i++){var s=new RectangleF(c.X,c.Y+i*sh,c.Width,sh-2);using(var b=new SolidBrush(Color.FromArgb(30,acc)))g.FillRectangle(b,s);Series(g,s,Line(keys[i]),Data[keys[i]].Max>0?Data[keys[i]].Max:100,acc,true);}break;}
-      case ViewStyle.CoreBars:{var bars=t.Sensor=="cpu"&&Cores().Length>0?Cores().Select(k=>Data[k]).ToArray():new[]{rd};float bw=c.Width/bars.Length;
+      case ViewStyle.CoreBars:{var keys=Cores();var bars=t.Sensor=="cpu"&&keys.Length>0?keys.Select(k=>Data[k]).ToArray():new[]{rd};float bw=c.Width/bars.Length;
         for(int i=0;i<bars.Length;i++){var x=bars[i];float f=(float)Fraction(x);
           using(var b=new SolidBrush(Color.FromArgb(40,acc)))g.FillRectangle(b,c.X+i*bw+1,c.Y,Math.Max(1,bw-3),c.Height);using(var b=new SolidBrush(acc))g.FillRectangle(b,c.X+i*bw+1,c.Bottom-c.Height*f,Math.Max(1,bw-3),c.Height*f);}break;}
       case ViewStyle.Photograph:Marks.Draw(g,Marks.Get(MarkId(t)),c.X+c.Width/2,c.Y+c.Height/2,c.Width,c.Height);break;
