@@ -93,7 +93,7 @@ public class MainWindow : Form {
       var result=f.ShowDialog(this);
       // The last preview is still attached after the dialog closes and is released here.
       if(pic.Image!=null){var old=pic.Image;pic.Image=null;old.Dispose();}
-      if(result==DialogResult.OK)SetSkin(list.SelectedIndex==0?"brass":Skin.All[list.SelectedIndex-1].Id);
+      if(result==DialogResult.OK)SetSkin(list.SelectedIndex==0?baseId:Skin.All[list.SelectedIndex-1].Id);
     }
   }
   ToolStripButton Button(string s,Action a){ var b=new ToolStripButton(s); b.Click+=(o,e)=>a(); bar.Items.Add(b); return b; }
