@@ -105,15 +105,14 @@ public class Layout
 
     public static void UpgradeScene(Layout l)
     {
-        // The variable named modern holds the legacy=true scene, which is the geometry older saves
-        // were built with.
-        Skin s=Skin.Find(l.SkinId); if(s==null||l.SceneRevision>=1) return; Layout modern=MakeScene(s,true); Layout law=Studio(s);
+        // legacy holds the geometry older saves were built with.
+        Skin s=Skin.Find(l.SkinId); if(s==null||l.SceneRevision>=1) return; Layout legacy=MakeScene(s,true); Layout current=Studio(s);
         // Tiles are matched only by exact rectangle. Any moved or resized tile skips the remap
         // entirely.
-        bool sameGeometry=l.Tiles.Count==modern.Tiles.Count&&modern.Tiles.All(a=>l.Tiles.Any(t=>t.X==a.X&&t.Y==a.Y&&t.Width==a.Width&&t.Height==a.Height));
+        bool sameGeometry=l.Tiles.Count==legacy.Tiles.Count&&legacy.Tiles.All(a=>l.Tiles.Any(t=>t.X==a.X&&t.Y==a.Y&&t.Width==a.Width&&t.Height==a.Height));
         // Two tiles share the "cpu" sensor (CoreBars and CoreHistory), so for cpu the style must
         // also match to pick the right destination.
-        if(sameGeometry) foreach(Tile t in l.Tiles){Tile a=modern.Tiles.First(k=>t.X==k.X&&t.Y==k.Y&&t.Width==k.Width&&t.Height==k.Height);Tile d=law.Tiles.First(k=>k.Sensor==a.Sensor&&(a.Sensor!="cpu"||k.Style==a.Style));SceneTilePlacement.TagSceneDestination(t,d);}
+        if(sameGeometry) foreach(Tile t in l.Tiles){Tile a=legacy.Tiles.First(k=>t.X==k.X&&t.Y==k.Y&&t.Width==k.Width&&t.Height==k.Height);Tile d=current.Tiles.First(k=>k.Sensor==a.Sensor&&(a.Sensor!="cpu"||k.Style==a.Style));SceneTilePlacement.CopyPlacement(t,d);}
         // The revision is set even when nothing matched, so the upgrade runs at most once per
         // layout.
         l.SceneRevision=1;
