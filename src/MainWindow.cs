@@ -243,11 +243,11 @@ public class MainWindow : Form {
     }
   }
   void CpuHelp(){
-    string shw=Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles),"HWiNFO64","HWiNFO64.EXE");
+    string hwinfo=Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles),"HWiNFO64","HWiNFO64.EXE");
     Reading r;string src=D.Data.TryGetValue("ctsource",out r)?r.Value:"Waiting for a sample.";
     string text=src+Environment.NewLine+Environment.NewLine+"For HWiNFO, open Sensors and enable Shared Memory Support in Settings. PanelForge retries automatically. Libre Hardware Monitor WMI is also supported.";
-    if(File.Exists(shw)){if(MessageBox.Show(this,text+Environment.NewLine+Environment.NewLine+"Open HWiNFO64?","CPU temperature source",MessageBoxButtons.YesNo,MessageBoxIcon.Information)==DialogResult.Yes)
-      try{Process.Start(new ProcessStartInfo(shw){UseShellExecute=true});}catch(Exception e){MessageBox.Show(e.Message);}}
+    if(File.Exists(hwinfo)){if(MessageBox.Show(this,text+Environment.NewLine+Environment.NewLine+"Open HWiNFO64?","CPU temperature source",MessageBoxButtons.YesNo,MessageBoxIcon.Information)==DialogResult.Yes)
+      try{Process.Start(new ProcessStartInfo(hwinfo){UseShellExecute=true});}catch(Exception e){MessageBox.Show(e.Message);}}
     else MessageBox.Show(this,text,"CPU temperature source");
   }
   void Settings(){
