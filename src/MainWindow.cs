@@ -2,20 +2,17 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Drawing2D;
-using System.Drawing.Imaging;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using System.Management;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Windows.Forms;
 
 public class MainWindow : Form {
   const string baseId="brass";
-  static string path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PanelForge", "layout.xml");
+  static string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PanelForge", "layout.xml");
   static XmlSerializer xml = new XmlSerializer(typeof(Layout));
   [DllImport("user32.dll")] static extern bool SetWindowPos(IntPtr h,IntPtr z,int x,int y,int w,int ht,uint flags);
   string CurrentId(){return Skin.Find(D.L.SkinId)==null?baseId:D.L.SkinId;}

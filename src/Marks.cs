@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
-using System.Security.Cryptography;
-using System.Windows.Forms;
 
 public static class Marks {
   static Dictionary<string,Image> images=new Dictionary<string,Image>();

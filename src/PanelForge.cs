@@ -2,13 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
-using System.Drawing.Drawing2D;
-using System.Drawing.Imaging;
-using System.IO.Compression;
 using System.Linq;
-using System.Management;
-using System.Windows.Forms;
-using System.Xml.Serialization;
 
 /// <summary>
 /// Critically damped spring (rate 8.5) that eases Value toward Target. Each step uses the
