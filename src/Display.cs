@@ -83,7 +83,7 @@ public class Display : Control {
       g.DrawRectangle(p,r.X,r.Y,r.Width,r.Height);if(t==Selected)using(var b=new SolidBrush(Color.Gold))g.FillRectangle(b,Grip(t));}
   }
   string MarkId(Tile t){string id;return t.Logo==LogoMode.Auto?(Brands.TryGetValue(t.Sensor??"",out id)?id:""):t.Logo.ToString().ToLowerInvariant();}
-  string[] Cores(){return Data.Keys.Where(k=>k.StartsWith("core:")).OrderBy(k=>int.Parse(k.Substring(5))).ToArray();}
+  internal string[] Cores(){return Data.Keys.Where(k=>k.StartsWith("core:")).OrderBy(k=>int.Parse(k.Substring(5))).ToArray();}
   List<double?> Line(string key){List<double?> l;return Hist.TryGetValue(key??"",out l)?l:new List<double?>();}
   void Series(Graphics g,RectangleF c,List<double?> h,double top,Color acc,bool fill){
     if(top<=0)top=h.Where(v=>v.HasValue).Select(v=>v.Value).DefaultIfEmpty(0).Max();if(top<=0)top=1;

@@ -199,7 +199,7 @@ public class MainWindow : Form {
     // Core keys sort by their number after "core:", so core:10 follows core:9.
     string[] keys=idx==3?D.Data.Keys.Where(k=>k.StartsWith("drive:")).OrderBy(k=>k).ToArray()
       :idx==1?new[]{"cv","cp","gp","dt","link","rx","tx","up","time","date","gf","used"}
-      :D.Data.Keys.Where(k=>k.StartsWith("core:")).OrderBy(k=>int.Parse(k.Substring(5))).ToArray();
+      :D.Cores();
     // The fixed key list for idx 1 is never empty, so only drive and core presets can stop here.
     if(keys.Length==0){MessageBox.Show("No matching sensors have been detected yet.");return;}
     l.Tiles.Clear();l.Title=idx==3?"Drive temperatures":idx==1?"System instruments":"Processor core activity";
